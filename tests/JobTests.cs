@@ -185,8 +185,11 @@ namespace DuoSerialKeyboardEmulator.Tests
 			Assert.Single(editor.TagList, "{Date}");
 
 			editor.RulesetName = "Edited";
+			bool listRefreshed = false;
+			navigationHandler.MainWindowViewModel.RulesetList.CollectionChanged += (sender, args) => listRefreshed = true;
 			editor.SaveCommand.Execute(null);
 
+			Assert.True(listRefreshed);
 			Assert.Equal("Edited", dataHandler.RulesetList.Single(aRuleset => aRuleset.Id == activeId).Name);
 			Assert.Equal("Edited", navigationHandler.MainWindowViewModel.RulesetList[activeId]);
 			CompositionRuleset reloaded = new DataHandler().ActiveRuleset;
