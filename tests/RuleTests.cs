@@ -27,12 +27,12 @@ namespace DuoSerialKeyboardEmulator.Tests
 		{
 			CompositionRuleset ruleset = new CompositionRuleset();
 
-			ruleset.ParseRuleset("a{Name 2}{Name #}{Tabulation}b {x}");
+			ruleset.ParseRuleset("a{Name 2}{Name #}{Tabulation}b {x}{Value }{Valu 1}");
 
-			Assert.Equal(new[] { "Literal a", "Variable CharName 1", "Variable CharName 0", "Constant Tabulation", "Literal b ", "Literal {x}" },
+			Assert.Equal(new[] { "Literal a", "Variable CharName 1", "Variable CharName 0", "Constant Tabulation", "Literal b ", "Literal {x}", "Literal {Value }", "Literal {Valu 1}" },
 				ruleset.GetRuleList().Select(aRule => aRule.Type + " " + (aRule.Type == RuleType.Literal ? aRule.LiteralValue : aRule.Type == RuleType.Constant ? aRule.Constant.ToString() : aRule.Element + " " + aRule.CharacteristicIndex)));
 			// A "#" tag keeps index 0 and is written back as characteristic 1.
-			Assert.Equal("a{Name 2}{Name 1}{Tabulation}b {x}", ruleset.GetDescriptiveRuleset());
+			Assert.Equal("a{Name 2}{Name 1}{Tabulation}b {x}{Value }{Valu 1}", ruleset.GetDescriptiveRuleset());
 		}
 
 		[Theory]

@@ -120,10 +120,11 @@ namespace DuoSerialKeyboardEmulator.Data
         public void ParseRule(string aParsedRule)
         {
             bool parsingSucceeded = false;
+            string writtenRule = aParsedRule;
 
             // Pulls a trailing number out of a tag such as "{X 2}" so the text can be compared
             // with a description that holds "#" in place of the index.
-            Match matchIndex = Regex.Match(aParsedRule, "{.* ([0-9]*)}");
+            Match matchIndex = Regex.Match(aParsedRule, "{.* ([0-9]+)}");
             int index = -1;
             if(matchIndex.Success)
             {
@@ -177,10 +178,10 @@ namespace DuoSerialKeyboardEmulator.Data
                 return;
             }
 
-            // Anything not matching a known description falls back to literal text, so parsing
-            // never fails.
+            // Anything not matching a known description falls back to literal text as it was
+            // written, so parsing never fails.
             Type = RuleType.Literal;
-            LiteralValue = aParsedRule;
+            LiteralValue = writtenRule;
         }
     }
 }
