@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using DuoSerialKeyboardEmulator.Data;
+using DuoSerialKeyboardEmulator.Data.Serializer;
 using DuoSerialKeyboardEmulator.Helpers;
 using DuoSerialKeyboardEmulator.Model;
 using Xunit;
@@ -15,6 +17,21 @@ namespace DuoSerialKeyboardEmulator.Tests
 	/// </summary>
 	public class RuleTests
 	{
+		/// <summary>
+		/// Runs the stores' statement helpers on a database file of its own.
+		/// </summary>
+		private class Store : GeneralSerializer
+		{
+			public Store(string aFile)
+			{
+				databaseConnectionString = "Data Source = " + aFile + "; Version = 3;";
+			}
+
+			public int	NonQuery(string aQuery) => executeNonQuery(aQuery);
+			public bool	Parametrized(string aQuery, params object[] aValues) => performParametrizedQuery(aQuery, aValues);
+			public bool	Update(string aQuery, params object[] aValues) => performUpdateQuery(aQuery, aValues);
+		}
+
 		private const string Characteristic = "D1;12.3456;mm;G;12.3;0.05;-0.05;0.03;-0.03;3";
 
 		public RuleTests()
@@ -111,6 +128,22 @@ namespace DuoSerialKeyboardEmulator.Tests
 			Assert.False(new Status().LoadFromRecord(row(0, "x")));
 			Assert.False(new CompositionRule().LoadFromRecord(row(1, 1, 0, "a", 0, 0)));
 			Assert.False(new CompositionRule().LoadFromRecord(row(1, 1, "x", "a", 0, 0, 0)));
+		}
+
+		[Fact]
+		public void	FailedStatementsAreReportedAsFailures()
+		{
+			string file = Path.GetTempFileName();
+			Store store = new Store(file);
+			Assert.Equal(0, store.NonQuery("CREATE TABLE t (id INTEGER PRIMARY KEY)"));
+			Assert.True(store.Parametrized("INSERT INTO t VALUES (@id)", 1));
+			Assert.True(store.Parametrized("INSERT INTO t VALUES (@id)", 2));
+
+			// Each statement below breaks the table's key or recreates it.
+			Assert.False(store.Parametrized("INSERT INTO t VALUES (@id)", 1));
+			Assert.False(store.Update("UPDATE t SET id=@newId WHERE id=@id", 2, 1));
+			Assert.Equal(-1, store.NonQuery("CREATE TABLE t (id INTEGER PRIMARY KEY)"));
+			File.Delete(file);
 		}
 	}
 }

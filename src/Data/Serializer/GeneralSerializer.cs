@@ -198,7 +198,7 @@ namespace DuoSerialKeyboardEmulator.Data.Serializer
         /// Executes a non query (one with commands of type INSERT, UPDATE, DELETE etc.)
         /// </summary>
         /// <param name="aQueryString">Query to be executed</param>
-        /// <returns>Number of rows affected by the query</returns>
+        /// <returns>Number of rows affected by the query, -1 if it fails</returns>
         protected int executeNonQuery(String aQueryString)
         {
             // Empty string check
@@ -216,8 +216,6 @@ namespace DuoSerialKeyboardEmulator.Data.Serializer
                     conn.Open();
                     using (SQLiteCommand sqlComand = new SQLiteCommand(aQueryString, conn))
                     {
-                        // Stays 0 when the statement fails, so 0 means either nothing matched or
-                        // an error happened.
                         affectedRows = sqlComand.ExecuteNonQuery();
 
                         sqlComand.Dispose();
@@ -228,6 +226,7 @@ namespace DuoSerialKeyboardEmulator.Data.Serializer
             }
             catch (Exception)
             {
+                return -1;
             }
             return affectedRows;
         }
@@ -349,7 +348,7 @@ namespace DuoSerialKeyboardEmulator.Data.Serializer
         /// </summary>
         /// <param name="aQueryString">Query statement (parameters are in the form @name)</param>
         /// <param name="aParameterList">List of parameters values within the query (in order)</param>
-        /// <returns>False if the query is empty or the parameters number doesn't match, true otherwise</returns>
+        /// <returns>False if the query is empty, the parameters number doesn't match or the execution fails, true otherwise</returns>
         protected Boolean performParametrizedQuery(String aQueryString, params object[] aParameterList)
         {
             // Empty string check
@@ -391,10 +390,9 @@ namespace DuoSerialKeyboardEmulator.Data.Serializer
             }
             catch (Exception)
             {
+                return false;
             }
 
-            // True means only that the query was non-empty and the counts matched. A failed
-            // execution still returns true.
             return true;
 
         }
@@ -469,7 +467,7 @@ namespace DuoSerialKeyboardEmulator.Data.Serializer
         /// </summary>
         /// <param name="aQueryString">Query statement (parameters are in the form @name)</param>
         /// <param name="aValueList">List of values within the statement (SET field)</param>
-        /// <returns>False if the query is empty or the parameters number doesn't match, true otherwise</returns>
+        /// <returns>False if the query is empty, the parameters number doesn't match or the execution fails, true otherwise</returns>
         protected Boolean performUpdateQuery(String aQueryString, params object[] aValueList)
         {
             // Empty string check
@@ -509,6 +507,7 @@ namespace DuoSerialKeyboardEmulator.Data.Serializer
             }
             catch (Exception)
             {
+                return false;
             }
 
             return true;

@@ -104,7 +104,7 @@ namespace DuoSerialKeyboardEmulator.Data.Serializer
         /// Saves the current settings within the database
         /// </summary>
         /// <param name="aSettings">The current object to be saved</param>
-        /// <returns>False if the query could not be prepared, true otherwise</returns>
+        /// <returns>False if the query could not be prepared or failed, true otherwise</returns>
         public Boolean SaveSettings(Settings aSettings)
         {
             String savingQuery = "UPDATE " + settingsTableName + " SET comPort=@comPort, baudRate=@baudRate, parity=@parity, stopBits=@stopBits, dataBits=@dataBits, handshake=@handshake WHERE id=@id";
@@ -177,7 +177,7 @@ namespace DuoSerialKeyboardEmulator.Data.Serializer
         /// Saves the current status within the database
         /// </summary>
         /// <param name="aStatus">The current object to be saved</param>
-        /// <returns>False if the query could not be prepared, true otherwise</returns>
+        /// <returns>False if the query could not be prepared or failed, true otherwise</returns>
         public Boolean SaveStatus(Status aStatus)
         {
             String savingQuery = "UPDATE " + statusTableName + " SET activeRulesetId=@activeRulesetId WHERE id=@id";
