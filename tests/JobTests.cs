@@ -164,6 +164,11 @@ namespace DuoSerialKeyboardEmulator.Tests
 
 			Assert.Single(measureHandler.MeasureList);
 			Assert.Equal(new[] { "Output disabled", "Firebrick" }, new[] { main.OutputStatusLabel, main.OutputStatusColor });
+
+			// Output on again: the next record is typed and the one held while off is dropped.
+			main.OutputEnabled = true;
+			receiver.Receive(TwoCharacteristicRecord);
+			Assert.Empty(measureHandler.MeasureList);
 		}
 
 		[Fact]

@@ -125,8 +125,10 @@ namespace DuoSerialKeyboardEmulator.Model
 		// Private methods - Events handling 
 		private void handleMeasureAvailable()
 		{
-			// Takes the oldest queued measure. SendWait blocks until the keystrokes have been
-			// processed.
+			// Takes the newest measure and drops those queued while output was disabled. SendWait
+			// blocks until the keystrokes have been processed.
+			while (measureHandler.MeasureList.Count > 1)
+				measureHandler.MeasureList.Dequeue();
 			string outputString = Compose(measureHandler.MeasureList.Dequeue());
 			SendKeys.SendWait(outputString);
 		}
