@@ -89,6 +89,12 @@ namespace DuoSerialKeyboardEmulator.Tests
 			main.SelectedBaudRate = 9600;
 			main.SelectedParity = Parity.Even;
 			main.SelectedStopBits = StopBits.Two;
+			// Every offered data bits value is one the port takes.
+			foreach (int dataBits in main.DataBitsList)
+			{
+				main.SelectedDataBits = dataBits;
+				main.ReconnectCommand.Execute(null);
+			}
 			main.SelectedDataBits = 7;
 
 			main.ReconnectCommand.Execute(null);

@@ -115,7 +115,7 @@ namespace DuoSerialKeyboardEmulator.ViewModel
         /// </summary>
         public List<int> DataBitsList
         {
-            get { return new List<int> { 5, 6, 7, 8, 9 }; }
+            get { return new List<int> { 5, 6, 7, 8 }; }
         }
 
         /// <summary>
