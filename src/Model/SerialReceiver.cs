@@ -83,7 +83,7 @@ namespace DuoSerialKeyboardEmulator.Model
 			dataHandler.SettingsUpdated += new DataHandler.SettingsUpdatedHandler(restartConnection);
 
 			// Initialize data concatenation timeout
-			concatTimeLimit = TimeSpan.FromMilliseconds(200d).Ticks;
+			concatTimeLimit = TimeSpan.FromMilliseconds(500d).Ticks;
 
 			// Initialize port reference
 			duoSerialPort = null;
@@ -172,12 +172,13 @@ namespace DuoSerialKeyboardEmulator.Model
 
 			// If the received data arrived after the concat time limit, clear the buffer before appending data
 			Console.WriteLine("More data to add in the buffer at " + currentTime.ToString() + " vs " + receivalTime.ToString());
-			// Ticks are 100 ns, so 200 ms is 2,000,000 ticks. A chunk arriving later than that
-			// after the previous one starts a fresh buffer.
+			// Ticks are 100 ns, so 500 ms is 5,000,000 ticks, the completion timer's interval. A
+			// chunk arriving later than that after the previous one starts a fresh buffer.
 			if (currentTime - receivalTime > concatTimeLimit)
 			{
 				Console.WriteLine("Reinitializing");
-				currentBuffer.Clear();
+				lock (currentBuffer)
+					currentBuffer.Clear();
 			}
 			else
 			{
@@ -191,7 +192,8 @@ namespace DuoSerialKeyboardEmulator.Model
 			duoSerialPort.Read(incomingData, 0, receivedDataLength);
 
 			// Append the next data to the current buffer
-			currentBuffer.AddRange(incomingData);
+			lock (currentBuffer)
+				currentBuffer.AddRange(incomingData);
 
 			// Update the validation time
 			receivalTime = DateTime.Now.Ticks;
@@ -207,9 +209,11 @@ namespace DuoSerialKeyboardEmulator.Model
 		{
 			// Parse the contents as string
 			Console.WriteLine("Full data received, sending");
-			// Runs on a timer thread. The buffer is not cleared here but when the next chunk
-			// arrives after the gap.
-			string parsedData = Encoding.GetEncoding("iso-8859-1").GetString(currentBuffer.ToArray());
+			// Runs on a timer thread, so the buffer is read under its lock. The buffer is not
+			// cleared here but when the next chunk arrives after the gap.
+			string parsedData;
+			lock (currentBuffer)
+				parsedData = Encoding.GetEncoding("iso-8859-1").GetString(currentBuffer.ToArray());
 
 			// Raise the data received event
 			OnDataReceived(parsedData);
