@@ -13,7 +13,7 @@ using Xunit;
 namespace DuoSerialKeyboardEmulator.Tests
 {
 	/// <summary>
-	/// The rules the jobs rest on: ruleset text, record decoding, composition and stored rows.
+	/// The rules the workflows rest on: ruleset text, record decoding, composition and stored rows.
 	/// </summary>
 	public class RuleTests
 	{

@@ -28,9 +28,10 @@ namespace DuoSerialKeyboardEmulator.Tests
 	}
 
 	/// <summary>
-	/// One test a job, each from a fresh start, with the objects joined as App joins them.
+	/// One test for each thing the program does, each from a fresh start, with the objects joined
+	/// as App joins them.
 	/// </summary>
-	public class JobTests
+	public class WorkflowTests
 	{
 		public const string TwoCharacteristicRecord = "2026-12-13 10:20:30;Bore+Shaft;Anna;G#D1;12.3456;mm;G;12.3;0.05;-0.05;0.03;-0.03;3#D2;7.5;mm;R+;7.4;0.05;-0.05;0.03;-0.03;2";
 
@@ -40,7 +41,7 @@ namespace DuoSerialKeyboardEmulator.Tests
 		private KeyboardComposer composer;
 		private NavigationHandler navigationHandler;
 
-		public JobTests()
+		public WorkflowTests()
 		{
 			string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Cyrino\DuoSerialKeyboardEmulator\");
 			File.Delete(folder + "SettingsDatabase.sqlite");
