@@ -147,9 +147,9 @@ namespace DuoSerialKeyboardEmulator.Data
                 // tags give no empty token.
                 if (lastMatch + lastLength < match.Index)
                 {
-                    int startTag = lastMatch + lastLength;
-                    int lengthTag = match.Index - startTag;
-                    tokens.Add(aCodifiedRuleset.Substring(startTag, lengthTag));
+                    int startText = lastMatch + lastLength;
+                    int lengthText = match.Index - startText;
+                    tokens.Add(aCodifiedRuleset.Substring(startText, lengthText));
                 }
 
                 string matchTag = match.Groups[1].ToString();
@@ -163,9 +163,9 @@ namespace DuoSerialKeyboardEmulator.Data
             // and an empty input yields no rules.
             if (lastMatch + lastLength < aCodifiedRuleset.Length)
             {
-                int startTag = lastMatch + lastLength;
-                int lengthTag = aCodifiedRuleset.Length - startTag;
-                tokens.Add(aCodifiedRuleset.Substring(startTag, lengthTag));
+                int startText = lastMatch + lastLength;
+                int lengthText = aCodifiedRuleset.Length - startText;
+                tokens.Add(aCodifiedRuleset.Substring(startText, lengthText));
             }
 
             // Existing rules are replaced only after tokenizing, and every token becomes a rule

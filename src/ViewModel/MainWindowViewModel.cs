@@ -331,10 +331,10 @@ namespace DuoSerialKeyboardEmulator.ViewModel
 
         private void changeRuleset()
         {
-            Status lNewStatus = new Status();
+            Status newStatus = new Status();
             // Only ActiveRulesetId is filled in; the other Status members keep their defaults.
-            lNewStatus.ActiveRulesetId = SelectedRuleset;
-            dataHandler.UpdateStatus(lNewStatus);
+            newStatus.ActiveRulesetId = SelectedRuleset;
+            dataHandler.UpdateStatus(newStatus);
         }
 
         private void reloadRulesets()

@@ -151,9 +151,9 @@ namespace DuoSerialKeyboardEmulator.Data.Serializer
         /// <returns>The Id of the created line if everything goes well, -1 otherwise</returns>
         private int insertDefaultStatus()
         {
-            String insertDefaultSettings = "INSERT INTO " + statusTableName + " VALUES (@id, @activeRulesetId)";
+            String insertDefaultStatus = "INSERT INTO " + statusTableName + " VALUES (@id, @activeRulesetId)";
             // The seeded status row has id 0 and activeRulesetId 0.
-            return performInsertQuery(insertDefaultSettings, statusTableName, 0, 0);
+            return performInsertQuery(insertDefaultStatus, statusTableName, 0, 0);
         }
 
         /// <summary>
