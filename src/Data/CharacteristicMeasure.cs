@@ -89,8 +89,8 @@ namespace DuoSerialKeyboardEmulator.Data
 			MeasureUnit = "mm";
 			measureOutcome = listOutcomeMultilanguage.ElementAt(0);
 			nominalValue = 0;
-			positiveLimit = (float) 0.1;
-			negativeLimit = (float) (-0.1);
+			positiveLimit = 0.1f;
+			negativeLimit = -0.1f;
 			positiveTrend = 99999;
 			negativeTrend = -99999;
 		}

@@ -118,8 +118,7 @@ namespace DuoSerialKeyboardEmulator.Model
 			// SendKeys treats + ^ % ~ ( ) { } as commands, so each is wrapped in braces to be
 			// typed literally, e.g. "1+2" becomes "1{+}2". This runs on the whole composition,
 			// terminator included.
-			string sanitized = Regex.Replace(composition, "[" + Regex.Escape("+^%~()" + @"{}") + "]", "{$0}");
-			return sanitized;
+			return Regex.Replace(composition, "[" + Regex.Escape("+^%~()" + @"{}") + "]", "{$0}");
 		}
 
 		// Private methods - Events handling 
