@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Ports;
 
 namespace DuoSerialKeyboardEmulator.Data.Serializer
 {
@@ -78,9 +79,8 @@ namespace DuoSerialKeyboardEmulator.Data.Serializer
         {
             String insertDefaultSettings = "INSERT INTO " + settingsTableName + " VALUES (@id, @comPort, @baudRate, @parity, @stopBits, @dataBits, @handshake)";
             // Passing id 0 explicitly gives the row id 0, which the UPDATEs later target through
-            // the loaded object's Id. The values are COM1, 115200 baud, parity 0, one stop bit, 8
-            // data bits and handshake 0.
-            return performInsertQuery(insertDefaultSettings, settingsTableName, 0, "COM1", 115200, 0, 1, 8, 0);
+            // the loaded object's Id.
+            return performInsertQuery(insertDefaultSettings, settingsTableName, 0, "COM1", 115200, Parity.None, StopBits.One, 8, Handshake.None);
         }
 
         /// <summary>
