@@ -51,7 +51,7 @@ namespace DuoSerialKeyboardEmulator.Data.Serializer
         /// <returns>Complete qualifier of the database</returns>
         public String GetFullDatabaseQualifier()
         {
-            // Uses a ".db3" extension while the subclasses shown open and check a ".sqlite" file,
+            // Uses a ".db3" extension while both subclasses open and check a ".sqlite" file,
             // so this name does not match the file they actually use.
             return databasePath + databaseName + ".db3";
         }
